@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A template adapter that does nothing: banners claim to enable, and interstitials always report
+/// failure and never report a cached ad.
+/// </summary>
+public sealed class SampleAdapter :
+    AdWrapperBase,
+    IInterstitial,
+    IBanner
+{
+    public SampleAdapter()
+    {
+    }
+
+    public override string get_identity()
+    {
+        return "SampleAdapter";
+    }
+
+    public override void initialize(string callback_handler)
+    {
+    }
+
+    public override void shutdown()
+    {
+    }
+
+    public override void enable_test_mode()
+    {
+    }
+
+    public override void create_platform_banner(Dictionary<string, object> value_table)
+    {
+    }
+
+    public override void create_platform_interstitial(Dictionary<string, object> value_table)
+    {
+    }
+
+    #region IInterstitial implementation
+    /// <summary>
+    /// Always false, so callers see every show attempt as failed.
+    /// </summary>
+    bool IInterstitial.show(string placement_alias, string placement_id)
+    {
+        return false;
+    }
+
+    bool IInterstitial.cache(string placement_alias, string placement_id)
+    {
+        return false;
+    }
+
+    bool IInterstitial.has_cached(string placement_id)
+    {
+        return false;
+    }
+
+    void IInterstitial.on_pause()
+    {
+    }
+
+    void IInterstitial.on_unpause()
+    {
+    }
+
+    void IInterstitial.on_quit()
+    {
+    }
+    #endregion
+
+    #region IBanner
+    /// <summary>
+    /// Returns true so callers treat the banner as enabled, even though nothing is shown.
+    /// </summary>
+    bool IBanner.enable(int refresh_frequency_in_sec, AdSystemBannerPosition position, string params_in)
+    {
+        return true;
+    }
+
+    void IBanner.disable()
+    {
+    }
+
+    void IBanner.show()
+    {
+    }
+
+    void IBanner.hide()
+    {
+    }
+
+    void IBanner.next()
+    {
+    }
+    #endregion
+}
