@@ -63,6 +63,7 @@ public class IronSourceAdapter :
     private void internal_setup()
     {
         string userID = UserIDs.get_user_id(m_user_id_type);
+        UserIDs.OnUserIDChanged += on_user_id_changed_listener;
 
         // Start the heartbeat at the slowest interval (15s by default); showing an ad resets it to
         // the fastest. An empty heartbeat array makes the index -1 and the coroutine would throw
