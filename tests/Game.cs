@@ -98,6 +98,16 @@ public static class Game
         return output.Split('\n').Where(line => line.Contains(prefix)).Select(line => line.Substring(line.IndexOf(prefix) + prefix.Length).TrimEnd()).ToArray();
     }
 
+    public static void assert_in_order(params string[] texts)
+    {
+        int at = 0;
+        foreach (string text in texts)
+        {
+            at = output.IndexOf(text, at, StringComparison.Ordinal);
+            Assert.True(at >= 0, "not printed in order: " + text);
+        }
+    }
+
     /// <summary>The call is printed once at the end of each wait, and not before.</summary>
     public static void assert_backoff(string call, params double[] waits)
     {
