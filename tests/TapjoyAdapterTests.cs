@@ -109,13 +109,19 @@ public class TapjoyAdapterTests
         Assert.Contains("AdSystem.SendMessage(incentivized_reward_failed_to_grant_listener", Game.output);
     }
 
+    private static void earn_under_method_two(int points)
+    {
+        TapjoyAdapter.RewardMethod = TapjoyAdapter.Method.MethodTwo;
+        new TapjoyAdapter().initialize("AdSystem");
+        Game.run(0.1);
+        Tapjoy.CompleteOffer(points);
+    }
+
     [Fact]
     public void method_two_grants_the_rise_over_the_lifetime_total_without_spending()
     {
-        Game.start<TapjoyAdapter>();
-        TapjoyAdapter.RewardMethod = TapjoyAdapter.Method.MethodTwo;
-        Game.run(0.1);
-        Tapjoy.CompleteOffer(20);
+        Game.fresh();
+        earn_under_method_two(20);
         Game.run(60);
         Assert.Equal(1, Game.count(GRANTED));
         Assert.Contains("\"REWARD_AMOUNT\":\"20\"", Game.output);
@@ -137,17 +143,11 @@ public class TapjoyAdapterTests
     [Fact]
     public void lifetime_totals_are_kept_per_advertiser_id_across_a_restart()
     {
-        Game.start<TapjoyAdapter>();
-        TapjoyAdapter.RewardMethod = TapjoyAdapter.Method.MethodTwo;
-        Game.run(0.1);
-        Tapjoy.CompleteOffer(20);
+        Game.fresh();
+        earn_under_method_two(20);
         Game.run(20);
-
         Game.restart();
-        TapjoyAdapter.RewardMethod = TapjoyAdapter.Method.MethodTwo;
-        new TapjoyAdapter().initialize("AdSystem");
-        Game.run(0.1);
-        Tapjoy.CompleteOffer(25);
+        earn_under_method_two(25);
         Game.run(20);
         Assert.Equal(1, Game.count(GRANTED));
         Assert.Contains("\"REWARD_AMOUNT\":\"5\"", Game.output);

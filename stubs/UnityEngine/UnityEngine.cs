@@ -25,7 +25,6 @@ namespace UnityEngine
 
     public sealed class Coroutine
     {
-        internal MonoBehaviour Owner;
         internal IEnumerator Routine;
         internal double ResumeAt;
     }
@@ -36,7 +35,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            Coroutine coroutine = new Coroutine { Owner = this, Routine = routine };
+            Coroutine coroutine = new Coroutine { Routine = routine };
             EngineLoop.Coroutines.Add(coroutine);
             EngineLoop.Step(coroutine);
             return coroutine;
@@ -45,11 +44,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine coroutine)
         {
             EngineLoop.Coroutines.Remove(coroutine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.Coroutines.RemoveAll(coroutine => coroutine.Owner == this);
         }
     }
 
