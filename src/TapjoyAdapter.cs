@@ -46,6 +46,7 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
     private bool m_connected_to_tapjoy_once;
     private bool m_loading_tap_points;
     private bool m_spending_points;
+    private int m_points_being_spent;
     private bool m_content_ready_listener_attached;
 
     private GameObject m_ad_system_object;
@@ -384,9 +385,18 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
     public override void shutdown() {
         TJPlacement.OnContentShow -= view_opened_listener;
         TJPlacement.OnContentDismiss -= view_closed_listener;
+        TJPlacement.OnPurchaseRequest -= on_purchase_request_listener;
+        TJPlacement.OnRewardRequest -= on_reward_request_listener;
+        TJPlacement.OnContentReady -= on_placement_content_ready_listener;
+        m_content_ready_listener_attached = false;
+        TJPlacement.OnRequestFailure -= on_placement_request_failure_listener;
+        TJPlacement.OnRequestSuccess -= on_placement_request_success_listener;
 
+        Tapjoy.OnConnectSuccess -= on_connect_success_listener;
+        Tapjoy.OnConnectFailure -= on_connect_failure_listener;
         Tapjoy.OnEarnedCurrency -= on_tap_points_earned_listener;
         Tapjoy.OnGetCurrencyBalanceResponse -= get_tap_points_succeeded_listener;
+        Tapjoy.OnGetCurrencyBalanceResponseFailure -= get_tap_points_failed_listener;
         Tapjoy.OnSpendCurrencyResponseFailure -= spend_tap_points_failed_listener;
         Tapjoy.OnSpendCurrencyResponse -= spend_tap_points_succeeded_listener;
 
@@ -684,13 +694,13 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
     }
 
     /// <summary>
-    /// Turns a reported balance into the amount to spend or award. With no saved lifetime total
-    /// yet, the first balance seen becomes the baseline. Under MethodTwo only the rise over the
+    /// Turns a reported balance into the amount to spend or award. Under MethodTwo, with no saved
+    /// lifetime total yet, the first balance seen becomes the baseline, and only the rise over the
     /// lifetime total counts: with a lifetime of 40 and a balance of 55, 15 is returned. The result
     /// is never negative.
     /// </summary>
     private int get_spendable_points(int points) {
-        if (!PlayerPrefs.HasKey(m_lifetime_tapjoy_points_save_key)) {
+        if (s_reward_method == Method.MethodTwo && !PlayerPrefs.HasKey(m_lifetime_tapjoy_points_save_key)) {
             LifeTimeTapjoyPoints = points;
         }
 
@@ -718,7 +728,7 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
 
     /// <summary>
     /// The lifetime total is raised before the request goes out. The spend-success handler reads it
-    /// back to work out how much was really spent.
+    /// back to work out how much was really spent; the spend-failure handler lowers it again.
     /// </summary>
     private void spend_points(int points_to_spend) {
         if (points_to_spend <= 0) {
@@ -732,6 +742,7 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
         // that you call spend with a promise to reward in that block. Otherwise, you'll lose points from the user.
         if (s_reward_method == Method.MethodOne) {
             m_spending_points = true;
+            m_points_being_spent = points_to_spend;
             Tapjoy.SpendCurrency(points_to_spend);
         }
         else if (s_reward_method == Method.MethodTwo) {
@@ -775,6 +786,8 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
     /// reply with a balance of 0 then grants 30 - 0 = 30 and sets the lifetime back to 0.
     /// </summary>
     private void spend_tap_points_succeeded_listener(string currency_name, int balance) {
+        m_points_being_spent = 0;
+
         // This point total compared with the old point total can lead us to determine
         // how many points to the user.
         if (LifeTimeTapjoyPoints <= 0) {
@@ -812,6 +825,10 @@ public class TapjoyAdapter : AdWrapperBase, IIncentivized
     }
 
     public void spend_tap_points_failed_listener(string error) {
+        // Nothing was spent, so the lifetime total goes back to what it was before spend_points.
+        LifeTimeTapjoyPoints -= m_points_being_spent;
+        m_points_being_spent = 0;
+
         Dictionary<string, string> param_table = new Dictionary<string, string>();
         param_table.Add("GC_PROVIDER_NAME",         get_identity());
         param_table.Add("GC_PLACEMENT_ALIAS",       m_placement_alias);

@@ -80,6 +80,27 @@ public class TapjoyAdapterTests
         Assert.Contains("Tapjoy.SpendCurrency(30)", Game.output);
         Assert.Equal(1, Game.count(GRANTED));
         Assert.Contains(GRANTED + ", {\"GC_PROVIDER_NAME\":\"Tapjoy\",\"GC_PLACEMENT_ALIAS\":\"store\",\"REWARD_AMOUNT\":\"30\",\"ADDITIONAL_DATA\":\"{\\\"TapjoySaleMultiplier\\\":1.0}\"})", Game.output);
+
+        // Points earned before the start are granted once.
+        Game.fresh();
+        Tapjoy.CompleteOffer(30);
+        new TapjoyAdapter().initialize("AdSystem");
+        Game.run(1);
+        Assert.Equal(1, Game.count(GRANTED));
+        Assert.Contains("\"REWARD_AMOUNT\":\"30\"", Game.output);
+
+        // A spend that fails offline is spent again later, and granted once.
+        Game.start<TapjoyAdapter>();
+        Game.run(0.1);
+        Tapjoy.CompleteOffer(30);
+        Game.run_until("Tapjoy.SpendCurrency(");
+        Game.set_online(false);
+        Game.frame();
+        Game.set_online(true);
+        Game.run(60);
+        Assert.Equal(2, Game.count("Tapjoy.SpendCurrency(30)"));
+        Assert.Equal(1, Game.count(GRANTED));
+        Assert.Contains("\"REWARD_AMOUNT\":\"30\"", Game.output);
     }
 
     private static void earn_during_a_spend(int points, int earned_meanwhile)

@@ -51,15 +51,15 @@ namespace TapjoyUnity
             EngineLoop.Schedule(0f, () => OnGetCurrencyBalanceResponse?.Invoke("points", s_balance));
         }
 
-        /// <summary>Spending more than the balance fails.</summary>
+        /// <summary>Spending more than the balance, or while offline, fails.</summary>
         public static void SpendCurrency(int amount)
         {
             Call("SpendCurrency", amount);
             EngineLoop.Schedule(0f, () =>
             {
-                if (amount > s_balance)
+                if (amount > s_balance || Application.internetReachability == NetworkReachability.NotReachable)
                 {
-                    OnSpendCurrencyResponseFailure?.Invoke("Balance too low");
+                    OnSpendCurrencyResponseFailure?.Invoke("Spend failed");
                     return;
                 }
                 s_balance -= amount;
